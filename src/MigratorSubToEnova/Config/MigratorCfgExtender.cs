@@ -157,7 +157,7 @@ namespace MigratorSubToEnova.Config
             get
             {
                 return (DefinicjaDokumentu)StaticFunction.GetObjectFromList<DefinicjaDokumentu>(
-                  (DefinicjaDokumentu[])StaticFunction.GetListEwid(TypDokumentu.FakturaSprzedazy, Session), StaticFunction.GetValue<string>(Session, "FSEwid", ""), new DefinicjaDokumentu(TypDokumentu.FakturaSprzedazy));
+                  (DefinicjaDokumentu[])StaticFunction.GetListEwid(TypDokumentu.SprzedażEwidencja, Session), StaticFunction.GetValue<string>(Session, "FSEwid", ""), new DefinicjaDokumentu(TypDokumentu.SprzedażEwidencja));
             }
             set { StaticFunction.SetValue<string>(Session, "FSEwid", value.ToString(), AttributeType._string); }
         }
@@ -165,7 +165,7 @@ namespace MigratorSubToEnova.Config
         public object GetListFSEwid()
         {
 
-            return (object)StaticFunction.GetListEwid(TypDokumentu.FakturaSprzedazy, Session);
+            return (object)StaticFunction.GetListEwid(TypDokumentu.SprzedażEwidencja, Session);
         }
 
         public bool FSEwidRead
@@ -202,7 +202,7 @@ namespace MigratorSubToEnova.Config
             get
             {
                 return (DefinicjaDokumentu)StaticFunction.GetObjectFromList<DefinicjaDokumentu>(
-                  (DefinicjaDokumentu[])StaticFunction.GetListEwid(TypDokumentu.FakturaSprzedazy, Session), StaticFunction.GetValue<string>(Session, "ParEwid", ""), new DefinicjaDokumentu(TypDokumentu.FakturaSprzedazy));
+                  (DefinicjaDokumentu[])StaticFunction.GetListEwid(TypDokumentu.SprzedażEwidencja, Session), StaticFunction.GetValue<string>(Session, "ParEwid", ""), new DefinicjaDokumentu(TypDokumentu.SprzedażEwidencja));
             }
             set { StaticFunction.SetValue<string>(Session, "ParEwid", value.ToString(), AttributeType._string); }
         }
@@ -210,11 +210,11 @@ namespace MigratorSubToEnova.Config
         public object GetListParEwid()
         {
             List<DefinicjaDokumentu> ret = new List<DefinicjaDokumentu>();
-            foreach (DefinicjaDokumentu dfFS in (SubTable)CoreModule.GetInstance((ISessionable)this.Session).DefDokumentow.WgTypu[TypDokumentu.FakturaSprzedazy])
+            foreach (DefinicjaDokumentu dfFS in (SubTable)CoreModule.GetInstance((ISessionable)this.Session).DefDokumentow.WgTypu[TypDokumentu.SprzedażEwidencja])
             {
                 ret.Add(dfFS);
             }
-            foreach (DefinicjaDokumentu dfKFS in (SubTable)CoreModule.GetInstance((ISessionable)this.Session).DefDokumentow.WgTypu[TypDokumentu.FakturaZakupu])
+            foreach (DefinicjaDokumentu dfKFS in (SubTable)CoreModule.GetInstance((ISessionable)this.Session).DefDokumentow.WgTypu[TypDokumentu.ZakupEwidencja])
             {
                 ret.Add(dfKFS);
             }
@@ -238,14 +238,14 @@ namespace MigratorSubToEnova.Config
             get
             {
                 return (DefinicjaDokumentu)StaticFunction.GetObjectFromList<DefinicjaDokumentu>(
-                  (DefinicjaDokumentu[])StaticFunction.GetListEwid(TypDokumentu.FakturaSprzedazy, Session), StaticFunction.GetValue<string>(Session, "KFSEwid", ""), new DefinicjaDokumentu(TypDokumentu.FakturaSprzedazy));
+                  (DefinicjaDokumentu[])StaticFunction.GetListEwid(TypDokumentu.SprzedażEwidencja, Session), StaticFunction.GetValue<string>(Session, "KFSEwid", ""), new DefinicjaDokumentu(TypDokumentu.SprzedażEwidencja));
             }
             set { StaticFunction.SetValue<string>(Session, "KFSEwid", value.ToString(), AttributeType._string); }
         }
 
         public object GetListKFSEwid()
         {
-            return (object)StaticFunction.GetListEwid(TypDokumentu.FakturaSprzedazy, Session);
+            return (object)StaticFunction.GetListEwid(TypDokumentu.SprzedażEwidencja, Session);
         }
 
         public bool KFSEwidRead
@@ -261,14 +261,14 @@ namespace MigratorSubToEnova.Config
             get
             {
                 return (DefinicjaDokumentu)StaticFunction.GetObjectFromList<DefinicjaDokumentu>(
-                  (DefinicjaDokumentu[])StaticFunction.GetListEwid(TypDokumentu.FakturaSprzedazy, Session), StaticFunction.GetValue<string>(Session, "WDTEwid", ""), new DefinicjaDokumentu(TypDokumentu.FakturaSprzedazy));
+                  (DefinicjaDokumentu[])StaticFunction.GetListEwid(TypDokumentu.SprzedażEwidencja, Session), StaticFunction.GetValue<string>(Session, "WDTEwid", ""), new DefinicjaDokumentu(TypDokumentu.SprzedażEwidencja));
             }
             set { StaticFunction.SetValue<string>(Session, "WDTEwid", value.ToString(), AttributeType._string); }
         }
 
         public object GetListWDTEwid()
         {
-            return (object)StaticFunction.GetListEwid(TypDokumentu.FakturaSprzedazy, Session);
+            return (object)StaticFunction.GetListEwid(TypDokumentu.SprzedażEwidencja, Session);
         }
 
         public DefinicjaDokumentu ZWEwid
@@ -276,16 +276,16 @@ namespace MigratorSubToEnova.Config
             get
             {
                 return (DefinicjaDokumentu)StaticFunction.GetObjectFromList<DefinicjaDokumentu>(
-                  (DefinicjaDokumentu[])StaticFunction.GetListEwid(TypDokumentu.FakturaSprzedazy, Session), 
+                  (DefinicjaDokumentu[])StaticFunction.GetListEwid(TypDokumentu.SprzedażEwidencja, Session), 
                   StaticFunction.GetValue<string>(Session, "ZWEwid", ""),
-                  new DefinicjaDokumentu(TypDokumentu.FakturaSprzedazy));
+                  new DefinicjaDokumentu(TypDokumentu.SprzedażEwidencja));
             }
             set { StaticFunction.SetValue<string>(Session, "ZWEwid", value.ToString(), AttributeType._string); }
         }
 
         public object GetListZWEwid()
         {
-            return (object)StaticFunction.GetListEwid(TypDokumentu.FakturaSprzedazy, Session);
+            return (object)StaticFunction.GetListEwid(TypDokumentu.SprzedażEwidencja, Session);
         }
 
         public DefinicjaDokumentu FZEwid
@@ -293,7 +293,7 @@ namespace MigratorSubToEnova.Config
             get
             {
                 return (DefinicjaDokumentu)StaticFunction.GetObjectFromList<DefinicjaDokumentu>(
-                  (DefinicjaDokumentu[])StaticFunction.GetListEwid(TypDokumentu.FakturaZakupu, Session), StaticFunction.GetValue<string>(Session, "FZEwid", ""), new DefinicjaDokumentu(TypDokumentu.FakturaZakupu));
+                  (DefinicjaDokumentu[])StaticFunction.GetListEwid(TypDokumentu.ZakupEwidencja, Session), StaticFunction.GetValue<string>(Session, "FZEwid", ""), new DefinicjaDokumentu(TypDokumentu.ZakupEwidencja));
             }
             set { StaticFunction.SetValue<string>(Session, "FZEwid", value.ToString(), AttributeType._string); }
         }
@@ -301,7 +301,7 @@ namespace MigratorSubToEnova.Config
         public object GetListFZEwid()
         {
 
-            return (object)StaticFunction.GetListEwid(TypDokumentu.FakturaZakupu, Session);
+            return (object)StaticFunction.GetListEwid(TypDokumentu.ZakupEwidencja, Session);
         }
 
         public bool FZEwidRead
@@ -317,14 +317,14 @@ namespace MigratorSubToEnova.Config
             get
             {
                 return (DefinicjaDokumentu)StaticFunction.GetObjectFromList<DefinicjaDokumentu>(
-                  (DefinicjaDokumentu[])StaticFunction.GetListEwid(TypDokumentu.FakturaZakupu, Session), StaticFunction.GetValue<string>(Session, "KFZEwid", ""), new DefinicjaDokumentu(TypDokumentu.FakturaZakupu));
+                  (DefinicjaDokumentu[])StaticFunction.GetListEwid(TypDokumentu.ZakupEwidencja, Session), StaticFunction.GetValue<string>(Session, "KFZEwid", ""), new DefinicjaDokumentu(TypDokumentu.ZakupEwidencja));
             }
             set { StaticFunction.SetValue<string>(Session, "KFZEwid", value.ToString(), AttributeType._string); }
         }
 
         public object GetListKFZEwid()
         {
-            return (object)StaticFunction.GetListEwid(TypDokumentu.FakturaZakupu, Session);
+            return (object)StaticFunction.GetListEwid(TypDokumentu.ZakupEwidencja, Session);
         }
 
         public bool KFZEwidRead
@@ -352,14 +352,14 @@ namespace MigratorSubToEnova.Config
             get
             {
                 return (DefinicjaDokumentu)StaticFunction.GetObjectFromList<DefinicjaDokumentu>(
-                  (DefinicjaDokumentu[])StaticFunction.GetListEwid(TypDokumentu.FakturaZakupu, Session), StaticFunction.GetValue<string>(Session, "WNTEwid", ""), new DefinicjaDokumentu(TypDokumentu.FakturaZakupu));
+                  (DefinicjaDokumentu[])StaticFunction.GetListEwid(TypDokumentu.ZakupEwidencja, Session), StaticFunction.GetValue<string>(Session, "WNTEwid", ""), new DefinicjaDokumentu(TypDokumentu.ZakupEwidencja));
             }
             set { StaticFunction.SetValue<string>(Session, "WNTEwid", value.ToString(), AttributeType._string); }
         }
 
         public object GetListWNTEwid()
         {
-            return (object)StaticFunction.GetListEwid(TypDokumentu.FakturaZakupu, Session);
+            return (object)StaticFunction.GetListEwid(TypDokumentu.ZakupEwidencja, Session);
         }
 
         public int DlugoscKoduKontrahenta
