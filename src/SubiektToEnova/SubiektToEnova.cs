@@ -5,7 +5,6 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
-using MigratorSubToEnova.StaticClasses;
 using Soneta.Business;
 using Soneta.Core;
 using Soneta.CRM;

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using Soneta.Business;
 using Soneta.Config;
 using Soneta.Core;
-using Soneta.Tools;
 using Soneta.Kasa;
 using Soneta.CRM;
 

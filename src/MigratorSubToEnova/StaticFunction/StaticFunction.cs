@@ -7,10 +7,10 @@ using System.Collections.Generic;
 
 namespace MigratorSubToEnova
 {
-    class StaticFunction
+    static class StaticFunction
     {
 
-        public static MessageBoxInformation msg(string Caption, string Text, MessageBoxInformationType Type = MessageBoxInformationType.Information)
+        public static MessageBoxInformation msg(this string Caption, string Text, MessageBoxInformationType Type = MessageBoxInformationType.Information)
         {
             return new MessageBoxInformation(Caption, Text) { Type = Type };
         }
