@@ -243,6 +243,7 @@ namespace MigratorSubToEnova.SubiektOdczyt
             this.kontrahent.pełna_nazwa = table[13];
             this.kontrahent.Ulica_numer = table[16];
             this.kontrahent.Państwo = table[60];
+            this.Kraj = table[60];
 
             try
             {
