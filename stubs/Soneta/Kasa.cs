@@ -8,7 +8,7 @@ using Soneta.Types;
 
 namespace Soneta.Kasa
 {
-    public enum TypEwidencjiSP { Kasa, Rachunek }
+    public enum TypEwidencjiSP { Kasa }
 
     public class KasaModule
     {
