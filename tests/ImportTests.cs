@@ -40,7 +40,7 @@ namespace MigratorSubToEnovaTesty
 
             Assert.Equal(new[] { "FS", "FS", "FS", "FS", "KFS", "ZW" }, odczyt.sprzedaz.Select(d => d.naglowek.Typ_dokumentu));
             Assert.Equal(new[] { "KFZ" }, odczyt.zakup.Select(d => d.naglowek.Typ_dokumentu));
-            Assert.Equal(new[] { "KP", "KW", "KW", "KP" }, odczyt.kasowe.Select(d => d.naglowek.Typ_dokumentu));
+            Assert.Equal(new[] { "KP", "KW", "KW", "KP", "KP" }, odczyt.kasowe.Select(d => d.naglowek.Typ_dokumentu));
             var fs = odczyt.sprzedaz[0];
             Assert.Equal(new[] { "01", "12" }, fs.gtu);
             Assert.Equal(new[] { "TP", "IMP" }, fs.procedury);
@@ -123,7 +123,8 @@ namespace MigratorSubToEnovaTesty
             var kw = Assert.IsType<DokumentWyplata>(dokumenty[1]);
             Assert.Equal(50m, kw.Zaplata.Kwota.Value);
             Assert.Equal("KLIENT1", kw.Zaplata.Podmiot.Kod);
-            Assert.Equal(2, dokumenty.Length);
+            Assert.Equal("wpłata", Assert.IsType<DokumentWplata>(dokumenty[2]).Zaplata.Opis);
+            Assert.Equal(3, dokumenty.Length);
             Assert.Contains("Dokument KW 2/2026 został pominięty", log.ToString());
             Assert.Contains("Problem podczas wczytywania dokumentów nr: KP 2/2026", log.ToString());
         }

@@ -35,6 +35,14 @@ namespace MigratorSubToEnova.SubiektOdczyt
         {
             string[] table = Funkcje.czytajLinieNaglowek(nag);
 
+            for (int i = 0; i < 500; i++)
+            {
+                if (table[i] != null && table[i].Equals("\""))
+                {
+                    table[i] = String.Empty;
+                }
+            }
+
             try
             {
                 this.Data_wystawienia = Funkcje.StringToData(table[4]);
