@@ -55,6 +55,10 @@ namespace MigratorSubToEnovaTesty
             Assert.Same(strona.WNTEwid, param.WNTEwid);
             Assert.Same(strona.KasaEwid, param.KasaEwid);
             Assert.Equal("WDT", param.WDTEwid.ToString());
+
+            strona.ParEwid = Wybierz<DefinicjaDokumentu>(strona.GetListParEwid(), "KFZ");
+            Assert.Equal("KFZ", strona.ParEwid.ToString());
+            Assert.Same(strona.ParEwid, Parametry().ParEwid);
         }
 
         [Fact]

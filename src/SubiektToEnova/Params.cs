@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using Soneta.Core;
 using Soneta.Kasa;
 using Soneta.Business;
@@ -74,7 +75,7 @@ namespace MigratorSubToEnova.Import.Extender
             }
             FSEwid = StaticFunction.GetObjectFromList<DefinicjaDokumentu>((DefinicjaDokumentu[])StaticFunction.GetListEwid(TypDokumentu.SprzedażEwidencja, session), StaticFunction.GetValue<string>(session, "FSEwid", ""), new DefinicjaDokumentu(TypDokumentu.SprzedażEwidencja));
             KasaEwid = StaticFunction.GetObjectFromList<Kasa>((Kasa[])StaticFunction.GetListKasaEwid(session), StaticFunction.GetValue<string>(session, "KasaEwid", ""), new Kasa());
-            ParEwid = StaticFunction.GetObjectFromList<DefinicjaDokumentu>((DefinicjaDokumentu[])StaticFunction.GetListEwid(TypDokumentu.SprzedażEwidencja, session), StaticFunction.GetValue<string>(session, "ParEwid", ""), new DefinicjaDokumentu(TypDokumentu.SprzedażEwidencja));
+            ParEwid = StaticFunction.GetObjectFromList<DefinicjaDokumentu>(((DefinicjaDokumentu[])StaticFunction.GetListEwid(TypDokumentu.SprzedażEwidencja, session)).Concat((DefinicjaDokumentu[])StaticFunction.GetListEwid(TypDokumentu.ZakupEwidencja, session)).ToArray(), StaticFunction.GetValue<string>(session, "ParEwid", ""), new DefinicjaDokumentu(TypDokumentu.SprzedażEwidencja));
             OpisFS = StaticFunction.GetValue<string>(session, "OpisFS", "");
             KFSEwid = StaticFunction.GetObjectFromList<DefinicjaDokumentu>((DefinicjaDokumentu[])StaticFunction.GetListEwid(TypDokumentu.SprzedażEwidencja, session), StaticFunction.GetValue<string>(session, "KFSEwid", ""), new DefinicjaDokumentu(TypDokumentu.SprzedażEwidencja));
             WDTEwid = StaticFunction.GetObjectFromList<DefinicjaDokumentu>((DefinicjaDokumentu[])StaticFunction.GetListEwid(TypDokumentu.SprzedażEwidencja, session), StaticFunction.GetValue<string>(session, "WDTEwid", ""), new DefinicjaDokumentu(TypDokumentu.SprzedażEwidencja));

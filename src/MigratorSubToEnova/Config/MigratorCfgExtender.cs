@@ -201,7 +201,7 @@ namespace MigratorSubToEnova.Config
             get
             {
                 return (DefinicjaDokumentu)StaticFunction.GetObjectFromList<DefinicjaDokumentu>(
-                  (DefinicjaDokumentu[])StaticFunction.GetListEwid(TypDokumentu.SprzedażEwidencja, Session), StaticFunction.GetValue<string>(Session, "ParEwid", ""), new DefinicjaDokumentu(TypDokumentu.SprzedażEwidencja));
+                  (DefinicjaDokumentu[])GetListParEwid(), StaticFunction.GetValue<string>(Session, "ParEwid", ""), new DefinicjaDokumentu(TypDokumentu.SprzedażEwidencja));
             }
             set { StaticFunction.SetValue<string>(Session, "ParEwid", value.ToString(), AttributeType._string); }
         }
