@@ -130,6 +130,20 @@ namespace MigratorSubToEnovaTesty
         }
 
         [Fact]
+        public void Kasa_trafia_do_raportu_obejmujacego_dzien_z_data_dokumentu()
+        {
+            var kasa = Skonfiguruj().KasaEwid;
+            var baza = login.CreateSession(false, false);
+            var miesiac = new RaportESP(kasa, new FromTo(Dzien(1), Dzien(31)));
+            KasaModule.GetInstance(baza).RaportyESP.AddRow(miesiac);
+            baza.Save();
+            var session = Importuj();
+
+            Assert.Same(miesiac, KasaModule.GetInstance(session).RaportyESP.Single());
+            Assert.All(KasaModule.GetInstance(session).DokumentyKasowe, d => Assert.Equal((miesiac, Dzien(1)), (d.Raport, d.Data)));
+        }
+
+        [Fact]
         public void Kontrahent_znaleziony_po_kodzie_NIP_lub_nazwie_albo_zalozony_z_pliku()
         {
             Skonfiguruj();

@@ -252,7 +252,7 @@ namespace MigratorSubToEnova.SubiektToEnova
                 var crm = CRMModule.GetInstance(session);
                 var okres = new FromTo((Date)dok.naglowek.Data_wystawienia, (Date)dok.naglowek.Data_wystawienia);
 
-                var raporty = kasa.RaportyESP.WgKasa[ewSP].Cast<RaportESP>().Where(rap => rap.Okres.From >= okres.From && rap.Okres.To <= okres.To);
+                var raporty = kasa.RaportyESP.WgKasa[ewSP].Cast<RaportESP>().Where(rap => rap.Okres.From <= okres.From && rap.Okres.To >= okres.To);
                 RaportESP raport = null;
 
                 try
@@ -339,7 +339,7 @@ namespace MigratorSubToEnova.SubiektToEnova
                         kasa.DokumentyKasowe.AddRow(kp);
                         if (!kp.IsReadOnlyData())
                         {
-                            kp.Data = Date.Today;
+                            kp.Data = (Date)dok.naglowek.Data_wystawienia;
                         }
 
                         if (!dok.naglowek.Typ_odbiorcy.ToString().Equals("2"))
@@ -379,7 +379,7 @@ namespace MigratorSubToEnova.SubiektToEnova
                         kasa.DokumentyKasowe.AddRow(kw);
                         if (!kw.IsReadOnlyData())
                         {
-                            kw.Data = Date.Today;
+                            kw.Data = (Date)dok.naglowek.Data_wystawienia;
                         }
 
                         kw.Zaplata.Podmiot = k;
