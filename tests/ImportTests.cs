@@ -168,6 +168,17 @@ namespace MigratorSubToEnovaTesty
         }
 
         [Fact]
+        public void Kontrahent_bez_NIP_z_Polski_lub_bez_kraju_zalozony_jako_krajowy()
+        {
+            Skonfiguruj();
+            var sklep = Dokument(Importuj(), "KOR/5/2026").Podmiot;
+
+            Assert.Equal("Sklep Pod Lipą", sklep.Nazwa);
+            Assert.Equal((RodzajPodmiotu.Krajowy, "PL"), (sklep.RodzajPodmiotu, sklep.Adres.KodKraju));
+            Assert.Equal(RodzajPodmiotu.Krajowy, Dokument(Importuj("bez_kraju.epp"), "KOR/5/2026").Podmiot.RodzajPodmiotu);
+        }
+
+        [Fact]
         public void Z_KodEnovy_kod_nowego_kontrahenta_nadaje_enova()
         {
             Skonfiguruj().KodEnovy = true;

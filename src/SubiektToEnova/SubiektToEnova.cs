@@ -999,6 +999,7 @@ namespace MigratorSubToEnova.SubiektToEnova
                     }
                     else if (ueKod.Equals(""))
                     {
+                        kod_kraju = s_kontrahent.Państwo.ToUpper();
                         //Dla paragonu i rachunku nie zerujemy nazwy kontrahenta bo idzie na incydetalnego.
                         if (string.IsNullOrEmpty(noweKontr.EuVAT) && (typ_dokumentu.Equals("ZW") || typ_dokumentu.Equals("PA")))
                         {
@@ -1009,7 +1010,7 @@ namespace MigratorSubToEnova.SubiektToEnova
                         {
                             noweKontr.RodzajPodmiotu = RodzajPodmiotu.Krajowy;
                         }
-                        else if (!string.IsNullOrEmpty(kod_kraju) || !kod_kraju.Trim().Equals("PL"))
+                        else if (!string.IsNullOrEmpty(kod_kraju) && !kod_kraju.Trim().Equals("PL"))
                         {
                             noweKontr.Adres.ZagranicznyKodPocztowy = s_kontrahent.Kod_pocztowy;
                             noweKontr.RodzajPodmiotu = RodzajPodmiotu.Unijny;
