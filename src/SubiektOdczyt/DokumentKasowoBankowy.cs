@@ -25,7 +25,7 @@ namespace MigratorSubToEnova.SubiektOdczyt
 
         public string Kod_identyfikacyjny { get; set; }
 
-        public Kontarhent kontrahent { get; set; }
+        public Kontrahent kontrahent { get; set; }
 
         public string Opis { get; set; }
 
@@ -111,7 +111,7 @@ namespace MigratorSubToEnova.SubiektOdczyt
 
             try
             {
-                this.kontrahent = new Kontarhent();
+                this.kontrahent = new Kontrahent();
                 this.kontrahent.Kod_identyfikacyjny = table[7];
                 this.kontrahent.Kod_pocztowy = table[10];
                 this.kontrahent.Miasto = table[9];

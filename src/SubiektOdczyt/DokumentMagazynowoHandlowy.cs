@@ -91,7 +91,7 @@ namespace MigratorSubToEnova.SubiektOdczyt
 
         public string Numer_zamowienia { get; set; }
 
-        public Kontarhent kontrahent { get; set; }
+        public Kontrahent kontrahent { get; set; }
 
         public DateTime Data_wystawienia { get; set; }
 
@@ -205,7 +205,7 @@ namespace MigratorSubToEnova.SubiektOdczyt
             }
             try
             {
-                this.kontrahent = new Kontarhent();
+                this.kontrahent = new Kontrahent();
             }
             catch (Exception ex)
             {

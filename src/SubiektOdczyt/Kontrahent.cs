@@ -1,6 +1,6 @@
 namespace MigratorSubToEnova.SubiektOdczyt
 {
-    public class Kontarhent
+    public class Kontrahent
     {
         public string Kod_identyfikacyjny { get; set; }
         public string Nazwa_skrócona { get; set; }
@@ -12,7 +12,7 @@ namespace MigratorSubToEnova.SubiektOdczyt
         public string Państwo { get; set; }
         public string Prefiks_państwa_UE { get; set; }
         private bool unijny { get; set; }
-        public Kontarhent()
+        public Kontrahent()
         {
             
         }

@@ -13,6 +13,7 @@ using Soneta.EwidencjaVat;
 using Soneta.Kasa;
 using Soneta.Ksiega;
 using Soneta.Types;
+using Kontrahent = Soneta.CRM.Kontrahent;
 
 namespace MigratorSubToEnova.SubiektToEnova
 {
@@ -809,7 +810,7 @@ namespace MigratorSubToEnova.SubiektToEnova
         /// <param name="session">Bierząca sesja.</param>
         /// <param name="o">Dokument w którym znajduje się kontrahent.</param>
         /// <param name="kasowy">Dokument kasowo bankowy.</param>
-        private Soneta.CRM.Kontrahent ustal_kontrahenta(string kod_kontrahenta, SubiektOdczyt.Kontarhent k, Soneta.CRM.CRMModule crm, Session session, Object o, Boolean kasowy)
+        private Soneta.CRM.Kontrahent ustal_kontrahenta(string kod_kontrahenta, SubiektOdczyt.Kontrahent k, Soneta.CRM.CRMModule crm, Session session, Object o, Boolean kasowy)
         {
             Soneta.CRM.Kontrahent tmpKontr = null;
             try
@@ -945,7 +946,7 @@ namespace MigratorSubToEnova.SubiektToEnova
         /// <param name="s_kontrahent">Odczytany z pliku kontrahent.</param>
         /// <param name="kod">Kod kontrahenta.</param>
         /// <returns>Dodany kontrahent.</returns>
-        private Kontrahent DodajKontrahent(Session session, SubiektOdczyt.Kontarhent s_kontrahent, string kod, string typ_dokumentu)
+        private Kontrahent DodajKontrahent(Session session, SubiektOdczyt.Kontrahent s_kontrahent, string kod, string typ_dokumentu)
         {
             var crm = CRMModule.GetInstance(session);
             Kontrahent noweKontr;
