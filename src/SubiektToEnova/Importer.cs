@@ -74,9 +74,9 @@ namespace MigratorSubToEnova.Import.Extender
             set
             {
                 plik = value;
-                int indekOstatniegoZnaku = plik.LastIndexOf('\\') + 1;
+                int indeksOstatniegoZnaku = plik.LastIndexOf('\\') + 1;
                 string path = value;
-                path = String.Format("{0}", path.Remove(indekOstatniegoZnaku, path.Length - indekOstatniegoZnaku));
+                path = String.Format("{0}", path.Remove(indeksOstatniegoZnaku, path.Length - indeksOstatniegoZnaku));
                 
                 StaticFunction.SetValue<string>(session, "LastPathOfSubiektMigrator", path, Soneta.Config.AttributeType.Global);
                 session.Save();

@@ -13,7 +13,7 @@ namespace MigratorSubToEnova.BaseClasses
         public string[] Rodzaje_Dok_sprzedaz = new string[] { "FS", "KFS", "ZW" };
         public string[] Rodzaje_Dok_zakup = new string[] { "FZ", "KFZ" };
         public string[] Rodzaje_DokumentMagazynowoHandlowy = new string[] { "FZ", "FR", "FS", "RZ", "RS", "KFZ", "KFS", "KRZ", "KRS", "MMW", "PZ", "WZ", "VPZ", "VWZ", "PW", "RW", "ZW", "ZD", "ZK", "PA", "FWN", "FWO", "KWN", "KWO" , "FM" };
-        public string[] Rodzaje_DokumentKasowoBAnkowy = new string[] { "KP", "KW", "BP", "BW" };
+        public string[] Rodzaje_DokumentKasowoBankowy = new string[] { "KP", "KW", "BP", "BW" };
 
         public List<DokumentKasowoBankowy> kasowe = new List<DokumentKasowoBankowy>();
         public List<DokumentMagazynowoHandlowy> zakup = new List<DokumentMagazynowoHandlowy>();
@@ -102,7 +102,7 @@ namespace MigratorSubToEnova.BaseClasses
                         zakup.Add(dok);
                     return;
                 }
-                else if (Rodzaje_DokumentKasowoBAnkowy.Contains(rodzajDokumentu))
+                else if (Rodzaje_DokumentKasowoBankowy.Contains(rodzajDokumentu))
                 {
                     MigratorSubToEnova.SubiektOdczyt.DokumentKasowoBankowy dok = new SubiektOdczyt.DokumentKasowoBankowy(naglowek);
                     kasowe.Add(dok);
@@ -113,9 +113,9 @@ namespace MigratorSubToEnova.BaseClasses
                 foreach (string linia in zawartosc.Split('\n'))
                 {
                     string nr_full_dok = linia.Split(',')[0];
-                    int popos = nr_full_dok.IndexOf(' ');
-                    if (popos > 0)
-                        nr_full_dok = nr_full_dok.Substring(popos + 1);
+                    int pozycja_spacji = nr_full_dok.IndexOf(' ');
+                    if (pozycja_spacji > 0)
+                        nr_full_dok = nr_full_dok.Substring(pozycja_spacji + 1);
                     nr_full_dok = nr_full_dok.Replace("\"", "");
                     DokumentMagazynowoHandlowy dok = sprzedaz.Where(p => p.naglowek.Pelny_numer_dokumentu.Equals(nr_full_dok)).FirstOrDefault();
                     if (dok != null)

@@ -209,13 +209,13 @@ namespace MigratorSubToEnova.Config
         public object GetListParEwid()
         {
             List<DefinicjaDokumentu> ret = new List<DefinicjaDokumentu>();
-            foreach (DefinicjaDokumentu dfFS in (SubTable)CoreModule.GetInstance((ISessionable)this.Session).DefDokumentow.WgTypu[TypDokumentu.SprzedażEwidencja])
+            foreach (DefinicjaDokumentu dfSprzedaz in (SubTable)CoreModule.GetInstance((ISessionable)this.Session).DefDokumentow.WgTypu[TypDokumentu.SprzedażEwidencja])
             {
-                ret.Add(dfFS);
+                ret.Add(dfSprzedaz);
             }
-            foreach (DefinicjaDokumentu dfKFS in (SubTable)CoreModule.GetInstance((ISessionable)this.Session).DefDokumentow.WgTypu[TypDokumentu.ZakupEwidencja])
+            foreach (DefinicjaDokumentu dfZakup in (SubTable)CoreModule.GetInstance((ISessionable)this.Session).DefDokumentow.WgTypu[TypDokumentu.ZakupEwidencja])
             {
-                ret.Add(dfKFS);
+                ret.Add(dfZakup);
             }
             return ret.ToArray();
         }
