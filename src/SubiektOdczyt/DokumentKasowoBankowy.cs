@@ -118,7 +118,7 @@ namespace MigratorSubToEnova.SubiektOdczyt
                 this.kontrahent.Nazwa_skrócona = table[7];
                 this.kontrahent.NIP = table[12];
                 this.kontrahent.pełna_nazwa = table[8];
-                this.kontrahent.Ulica_numer = table[11]; ;
+                this.kontrahent.Ulica_numer = table[11];
 
             }
             catch (Exception ex)

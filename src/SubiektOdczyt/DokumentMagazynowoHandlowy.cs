@@ -295,7 +295,7 @@ namespace MigratorSubToEnova.SubiektOdczyt
             }
             try
             {
-                this.Uwagi = (table[48]);
+                this.Uwagi = table[48];
             }
             catch (Exception ex)
             {

@@ -75,8 +75,7 @@ namespace MigratorSubToEnova.Import.Extender
             {
                 plik = value;
                 int indeksOstatniegoZnaku = plik.LastIndexOf('\\') + 1;
-                string path = value;
-                path = String.Format("{0}", path.Remove(indeksOstatniegoZnaku, path.Length - indeksOstatniegoZnaku));
+                string path = value.Remove(indeksOstatniegoZnaku, value.Length - indeksOstatniegoZnaku);
                 
                 StaticFunction.SetValue<string>(session, "LastPathOfSubiektMigrator", path, Soneta.Config.AttributeType.Global);
                 session.Save();

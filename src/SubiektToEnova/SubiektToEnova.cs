@@ -105,7 +105,7 @@ namespace MigratorSubToEnova.SubiektToEnova
             decimal stawka;
             try
             {
-                stawka = decimal.Parse(str.ToString().Replace(",", ".").Replace(".", System.Globalization.CultureInfo.CurrentCulture.NumberFormat.CurrencyDecimalSeparator));
+                stawka = decimal.Parse(str.Replace(",", ".").Replace(".", System.Globalization.CultureInfo.CurrentCulture.NumberFormat.CurrencyDecimalSeparator));
                 stawka = stawka / 100;
 
             }
@@ -358,7 +358,7 @@ namespace MigratorSubToEnova.SubiektToEnova
                         kp.Zaplata.NumeryDokumentow = dok.naglowek.Opis;
                         if (kp.Features.Definitions.Contains("numer Subiekt"))
                         {
-                            kp.Features["numer Subiekt"] = dok.naglowek.Numer.ToString();
+                            kp.Features["numer Subiekt"] = dok.naglowek.Numer;
                         }
                         if (string.IsNullOrEmpty(kp.Zaplata.Opis))
                         {
@@ -394,7 +394,7 @@ namespace MigratorSubToEnova.SubiektToEnova
                         kw.Zaplata.NumeryDokumentow = dok.naglowek.Opis;
                         if (kw.Features.Definitions.Contains("numer Subiekt"))
                         {
-                            kw.Features["numer Subiekt"] = dok.naglowek.Numer.ToString();
+                            kw.Features["numer Subiekt"] = dok.naglowek.Numer;
                         }
                         if (dok.naglowek.Opis.Length > 3 && dok.naglowek.Opis.Substring(0, 3).Equals("ZW "))
                         {
@@ -570,11 +570,11 @@ namespace MigratorSubToEnova.SubiektToEnova
                                 }
                                 if (naleznosc != null)
                                 {
-                                    (naleznosc).SposobZaplaty = dok.naglowek.Termin_płatności == dok.naglowek.Data_sprzedaży ? kasa.SposobyZaplaty.WgNazwy["Gotówka"] : kasa.SposobyZaplaty.WgNazwy["Przelew"];
-                                    ((Platnosc)naleznosc).Termin = (Date)dok.naglowek.Termin_płatności;
+                                    naleznosc.SposobZaplaty = dok.naglowek.Termin_płatności == dok.naglowek.Data_sprzedaży ? kasa.SposobyZaplaty.WgNazwy["Gotówka"] : kasa.SposobyZaplaty.WgNazwy["Przelew"];
+                                    naleznosc.Termin = (Date)dok.naglowek.Termin_płatności;
                                     if (waluta != "PLN")
                                     {
-                                        (naleznosc).Kwota = new Currency(dok.naglowek.Brutto, waluta);
+                                        naleznosc.Kwota = new Currency(dok.naglowek.Brutto, waluta);
                                     }
                                 }
 
@@ -758,14 +758,14 @@ namespace MigratorSubToEnova.SubiektToEnova
                             }
                             if (zobowiazanie != null)
                             {
-                                (zobowiazanie).SposobZaplaty = dok.naglowek.Termin_płatności
+                                zobowiazanie.SposobZaplaty = dok.naglowek.Termin_płatności
                                                                == dok.naglowek.Data_sprzedaży
                                     ? kasa.SposobyZaplaty.WgNazwy["Gotówka"]
                                     : kasa.SposobyZaplaty.WgNazwy["Przelew"];
-                                (zobowiazanie).Termin = (Date)dok.naglowek.Termin_płatności;
+                                zobowiazanie.Termin = (Date)dok.naglowek.Termin_płatności;
                                 if (waluta != "PLN")
                                 {
-                                    (zobowiazanie).Kwota = new Currency(dok.naglowek.Brutto, waluta);
+                                    zobowiazanie.Kwota = new Currency(dok.naglowek.Brutto, waluta);
                                 }
                             }
 
@@ -1028,11 +1028,11 @@ namespace MigratorSubToEnova.SubiektToEnova
                 }
                 catch (ValueToLongException mex)
                 {
-                    throw new System.Exception("Błąd podczas dodawania kontrahenta. \n \n Nie można dodać kontrahenta " + s_kontrahent.pełna_nazwa + " NIP:" + s_kontrahent.NIP + " \n Proszę sprawdzić dane źródłowe.\n " + mex.Message.ToString(), mex);
+                    throw new System.Exception("Błąd podczas dodawania kontrahenta. \n \n Nie można dodać kontrahenta " + s_kontrahent.pełna_nazwa + " NIP:" + s_kontrahent.NIP + " \n Proszę sprawdzić dane źródłowe.\n " + mex.Message, mex);
                 }
                 catch (System.Exception ex)
                 {
-                    throw new System.Exception("Błąd podczas dodawania kontrahenta. \n \n Nie można dodać kontrahenta " + s_kontrahent.pełna_nazwa + " NIP:" + s_kontrahent.NIP + " \n Proszę sprawdzić dane źródłowe.\n " + ex.Message.ToString(), ex);
+                    throw new System.Exception("Błąd podczas dodawania kontrahenta. \n \n Nie można dodać kontrahenta " + s_kontrahent.pełna_nazwa + " NIP:" + s_kontrahent.NIP + " \n Proszę sprawdzić dane źródłowe.\n " + ex.Message, ex);
                 }
                 t.Commit();
             }

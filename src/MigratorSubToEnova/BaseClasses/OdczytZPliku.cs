@@ -47,7 +47,6 @@ namespace MigratorSubToEnova.BaseClasses
                         aktualny_separator = line;
                     }
 
-                    line = "";
                     while ((line = strumien.ReadLine()) != null)
                     {
                         if (line.Length == 0)

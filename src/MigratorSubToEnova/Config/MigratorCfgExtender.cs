@@ -155,7 +155,7 @@ namespace MigratorSubToEnova.Config
         {
             get
             {
-                return (DefinicjaDokumentu)StaticFunction.GetObjectFromList<DefinicjaDokumentu>(
+                return StaticFunction.GetObjectFromList<DefinicjaDokumentu>(
                   (DefinicjaDokumentu[])StaticFunction.GetListEwid(TypDokumentu.SprzedażEwidencja, Session), StaticFunction.GetValue<string>(Session, "FSEwid", ""), new DefinicjaDokumentu(TypDokumentu.SprzedażEwidencja));
             }
             set { StaticFunction.SetValue<string>(Session, "FSEwid", value.ToString(), AttributeType._string); }
@@ -164,7 +164,7 @@ namespace MigratorSubToEnova.Config
         public object GetListFSEwid()
         {
 
-            return (object)StaticFunction.GetListEwid(TypDokumentu.SprzedażEwidencja, Session);
+            return StaticFunction.GetListEwid(TypDokumentu.SprzedażEwidencja, Session);
         }
 
         public bool FSEwidRead
@@ -180,7 +180,7 @@ namespace MigratorSubToEnova.Config
             get
             {
                 return StaticFunction.GetObjectFromList<Kasa>(
-  (Kasa[])StaticFunction.GetListKasaEwid(Session), StaticFunction.GetValue<string>(Session, "KasaEwid", ""), new Soneta.Kasa.Kasa());
+  (Kasa[])StaticFunction.GetListKasaEwid(Session), StaticFunction.GetValue<string>(Session, "KasaEwid", ""), new Kasa());
             }
             set
             {
@@ -200,7 +200,7 @@ namespace MigratorSubToEnova.Config
         {
             get
             {
-                return (DefinicjaDokumentu)StaticFunction.GetObjectFromList<DefinicjaDokumentu>(
+                return StaticFunction.GetObjectFromList<DefinicjaDokumentu>(
                   (DefinicjaDokumentu[])GetListParEwid(), StaticFunction.GetValue<string>(Session, "ParEwid", ""), new DefinicjaDokumentu(TypDokumentu.SprzedażEwidencja));
             }
             set { StaticFunction.SetValue<string>(Session, "ParEwid", value.ToString(), AttributeType._string); }
@@ -209,11 +209,11 @@ namespace MigratorSubToEnova.Config
         public object GetListParEwid()
         {
             List<DefinicjaDokumentu> ret = new List<DefinicjaDokumentu>();
-            foreach (DefinicjaDokumentu dfSprzedaz in (SubTable)CoreModule.GetInstance((ISessionable)this.Session).DefDokumentow.WgTypu[TypDokumentu.SprzedażEwidencja])
+            foreach (DefinicjaDokumentu dfSprzedaz in CoreModule.GetInstance(this.Session).DefDokumentow.WgTypu[TypDokumentu.SprzedażEwidencja])
             {
                 ret.Add(dfSprzedaz);
             }
-            foreach (DefinicjaDokumentu dfZakup in (SubTable)CoreModule.GetInstance((ISessionable)this.Session).DefDokumentow.WgTypu[TypDokumentu.ZakupEwidencja])
+            foreach (DefinicjaDokumentu dfZakup in CoreModule.GetInstance(this.Session).DefDokumentow.WgTypu[TypDokumentu.ZakupEwidencja])
             {
                 ret.Add(dfZakup);
             }
@@ -236,7 +236,7 @@ namespace MigratorSubToEnova.Config
         {
             get
             {
-                return (DefinicjaDokumentu)StaticFunction.GetObjectFromList<DefinicjaDokumentu>(
+                return StaticFunction.GetObjectFromList<DefinicjaDokumentu>(
                   (DefinicjaDokumentu[])StaticFunction.GetListEwid(TypDokumentu.SprzedażEwidencja, Session), StaticFunction.GetValue<string>(Session, "KFSEwid", ""), new DefinicjaDokumentu(TypDokumentu.SprzedażEwidencja));
             }
             set { StaticFunction.SetValue<string>(Session, "KFSEwid", value.ToString(), AttributeType._string); }
@@ -244,7 +244,7 @@ namespace MigratorSubToEnova.Config
 
         public object GetListKFSEwid()
         {
-            return (object)StaticFunction.GetListEwid(TypDokumentu.SprzedażEwidencja, Session);
+            return StaticFunction.GetListEwid(TypDokumentu.SprzedażEwidencja, Session);
         }
 
         public bool KFSEwidRead
@@ -259,7 +259,7 @@ namespace MigratorSubToEnova.Config
         {
             get
             {
-                return (DefinicjaDokumentu)StaticFunction.GetObjectFromList<DefinicjaDokumentu>(
+                return StaticFunction.GetObjectFromList<DefinicjaDokumentu>(
                   (DefinicjaDokumentu[])StaticFunction.GetListEwid(TypDokumentu.SprzedażEwidencja, Session), StaticFunction.GetValue<string>(Session, "WDTEwid", ""), new DefinicjaDokumentu(TypDokumentu.SprzedażEwidencja));
             }
             set { StaticFunction.SetValue<string>(Session, "WDTEwid", value.ToString(), AttributeType._string); }
@@ -267,14 +267,14 @@ namespace MigratorSubToEnova.Config
 
         public object GetListWDTEwid()
         {
-            return (object)StaticFunction.GetListEwid(TypDokumentu.SprzedażEwidencja, Session);
+            return StaticFunction.GetListEwid(TypDokumentu.SprzedażEwidencja, Session);
         }
 
         public DefinicjaDokumentu ZWEwid
         {
             get
             {
-                return (DefinicjaDokumentu)StaticFunction.GetObjectFromList<DefinicjaDokumentu>(
+                return StaticFunction.GetObjectFromList<DefinicjaDokumentu>(
                   (DefinicjaDokumentu[])StaticFunction.GetListEwid(TypDokumentu.SprzedażEwidencja, Session), 
                   StaticFunction.GetValue<string>(Session, "ZWEwid", ""),
                   new DefinicjaDokumentu(TypDokumentu.SprzedażEwidencja));
@@ -284,14 +284,14 @@ namespace MigratorSubToEnova.Config
 
         public object GetListZWEwid()
         {
-            return (object)StaticFunction.GetListEwid(TypDokumentu.SprzedażEwidencja, Session);
+            return StaticFunction.GetListEwid(TypDokumentu.SprzedażEwidencja, Session);
         }
 
         public DefinicjaDokumentu FZEwid
         {
             get
             {
-                return (DefinicjaDokumentu)StaticFunction.GetObjectFromList<DefinicjaDokumentu>(
+                return StaticFunction.GetObjectFromList<DefinicjaDokumentu>(
                   (DefinicjaDokumentu[])StaticFunction.GetListEwid(TypDokumentu.ZakupEwidencja, Session), StaticFunction.GetValue<string>(Session, "FZEwid", ""), new DefinicjaDokumentu(TypDokumentu.ZakupEwidencja));
             }
             set { StaticFunction.SetValue<string>(Session, "FZEwid", value.ToString(), AttributeType._string); }
@@ -300,7 +300,7 @@ namespace MigratorSubToEnova.Config
         public object GetListFZEwid()
         {
 
-            return (object)StaticFunction.GetListEwid(TypDokumentu.ZakupEwidencja, Session);
+            return StaticFunction.GetListEwid(TypDokumentu.ZakupEwidencja, Session);
         }
 
         public bool FZEwidRead
@@ -315,7 +315,7 @@ namespace MigratorSubToEnova.Config
         {
             get
             {
-                return (DefinicjaDokumentu)StaticFunction.GetObjectFromList<DefinicjaDokumentu>(
+                return StaticFunction.GetObjectFromList<DefinicjaDokumentu>(
                   (DefinicjaDokumentu[])StaticFunction.GetListEwid(TypDokumentu.ZakupEwidencja, Session), StaticFunction.GetValue<string>(Session, "KFZEwid", ""), new DefinicjaDokumentu(TypDokumentu.ZakupEwidencja));
             }
             set { StaticFunction.SetValue<string>(Session, "KFZEwid", value.ToString(), AttributeType._string); }
@@ -323,7 +323,7 @@ namespace MigratorSubToEnova.Config
 
         public object GetListKFZEwid()
         {
-            return (object)StaticFunction.GetListEwid(TypDokumentu.ZakupEwidencja, Session);
+            return StaticFunction.GetListEwid(TypDokumentu.ZakupEwidencja, Session);
         }
 
         public bool KFZEwidRead
@@ -350,7 +350,7 @@ namespace MigratorSubToEnova.Config
         {
             get
             {
-                return (DefinicjaDokumentu)StaticFunction.GetObjectFromList<DefinicjaDokumentu>(
+                return StaticFunction.GetObjectFromList<DefinicjaDokumentu>(
                   (DefinicjaDokumentu[])StaticFunction.GetListEwid(TypDokumentu.ZakupEwidencja, Session), StaticFunction.GetValue<string>(Session, "WNTEwid", ""), new DefinicjaDokumentu(TypDokumentu.ZakupEwidencja));
             }
             set { StaticFunction.SetValue<string>(Session, "WNTEwid", value.ToString(), AttributeType._string); }
@@ -358,7 +358,7 @@ namespace MigratorSubToEnova.Config
 
         public object GetListWNTEwid()
         {
-            return (object)StaticFunction.GetListEwid(TypDokumentu.ZakupEwidencja, Session);
+            return StaticFunction.GetListEwid(TypDokumentu.ZakupEwidencja, Session);
         }
 
         public int DlugoscKoduKontrahenta

@@ -31,7 +31,7 @@ namespace MigratorSubToEnova
             List<Soneta.Kasa.Kasa> list = new List<Soneta.Kasa.Kasa>();
 
             foreach (EwidencjaSP ed in KasaModule.GetInstance(session).EwidencjeSP)
-                if ((ed as EwidencjaSP).Typ == TypEwidencjiSP.Kasa)
+                if (ed.Typ == TypEwidencjiSP.Kasa)
                     list.Add((Soneta.Kasa.Kasa)ed);
 
             return list.ToArray();
