@@ -35,7 +35,7 @@ namespace MigratorSubToEnova.SubiektOdczyt
         {
             string[] table = Funkcje.czytajLinieNaglowek(nag);
 
-            for (int i = 0; i < 500; i++)
+            for (int i = 0; i < table.Length; i++)
             {
                 if (table[i] != null && table[i].Equals("\""))
                 {
